@@ -1,3 +1,4 @@
+using CFS;
 using System;
 using System.Collections.Generic;
 

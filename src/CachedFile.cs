@@ -1,3 +1,4 @@
+using CFS;
 using CFS.Nodes.Snapshots;
 using IBardCoreStructure.FunctionalSubsystems.CachedFileSystem;
 using IBardCoreStructure.RemoteCommunication;
@@ -5,6 +6,11 @@ using IBardCoreStructure.RemoteCommunication;
 
 internal sealed class CachedFile : CachedElement, IFile, IFileSystemElement
 {
+    public CachedFile(FileSystemCache cache, CachedDirectory parent, IRemoteFileData remoteData)
+        : base(cache, parent, remoteData)
+    {
+    }
+
     public long Size
     {
         get

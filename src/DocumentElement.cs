@@ -1,3 +1,4 @@
+using CFS;
 using System.Collections.Generic;
 using CFS.Nodes.Snapshots;
 using IBardCoreStructure;
@@ -13,6 +14,11 @@ using IBardCoreStructure.RemoteCommunication;
 /// </summary>
 internal sealed class DocumentElement : RemoteListSyncDirectory
 {
+    public DocumentElement(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+        : base(rds, cache, internalId, parent, name)
+    {
+    }
+
     protected override ICollection<IRemoteFileData> FetchRemoteItems()
     {
         return provider.GetCoreManager().GetSharedWithMe();

@@ -1,3 +1,4 @@
+using CFS;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,6 +59,14 @@ internal sealed class FileSystemCache
     internal RemoteRootDirectory GetRootNode()
     {
         return _RootDirectory;
+    }
+
+    /// <summary>
+    /// The server's side of the Shared with me and Shared by me lists.
+    /// </summary>
+    internal IRemoteDataProvider GetCoreManager()
+    {
+        return _RemoteDataProvider;
     }
 
     internal SpringApiClient GetApiClient()

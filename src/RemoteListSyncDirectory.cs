@@ -1,3 +1,4 @@
+using CFS;
 using IBardCommon.Paths;
 using IBardCoreStructure.FunctionalSubsystems.CachedFileSystem;
 using IBardCoreStructure.FunctionalSubsystems.Exceptions;
@@ -11,6 +12,11 @@ using System.Collections.Generic;
 /// </summary>
 internal abstract class RemoteListSyncDirectory : RemoteDirectoryElement
 {
+    protected RemoteListSyncDirectory(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+        : base(rds, cache, internalId, parent, name)
+    {
+    }
+
     protected abstract ICollection<IRemoteFileData> FetchRemoteItems();
 
 

@@ -1,3 +1,4 @@
+using CFS;
 using CFS.Nodes.Snapshots;
 using System.Collections.Generic;
 using IBardCoreStructure;
@@ -12,6 +13,11 @@ using IBardCoreStructure.RemoteCommunication;
 /// </summary>
 internal sealed class SharedByMeFolder : RemoteListSyncDirectory
 {
+    public SharedByMeFolder(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+        : base(rds, cache, internalId, parent, name)
+    {
+    }
+
     protected override ICollection<IRemoteFileData> FetchRemoteItems()
     {
         return provider.GetCoreManager().GetSharedByMe();

@@ -13,7 +13,7 @@ internal sealed class UnknownPriorityException : InternalSubsystemException
 
 
     public UnknownPriorityException(ThreadSchedule state)
-        : base(string.Format(StringDecoder.DecodeString(-293778213), InnerException.EX_UnknownInternalPriorityExceptionMessage, state.ToString()))
+        : base(string.Format(StringDecoder.DecodeString(-293778213), Language.Resource.EX_UnknownInternalPriorityExceptionMessage, state.ToString()))
     {
         this.state = state;
     }

@@ -82,6 +82,14 @@ namespace CFS
 			this.internalPath = new InternalPath(parent.GetInternalPath(), this.internalId);
 		}
 
+		/// <summary>
+		/// A node whose internal id is the next one that the cache hands out.
+		/// </summary>
+		protected CachedElement(FileSystemCache provider, CachedDirectory parent, IRemoteFileData remoteData)
+			: this(provider, provider.AllocateInternalId(), parent, remoteData)
+		{
+		}
+
 		public ulong InternalId
 		{
 			get

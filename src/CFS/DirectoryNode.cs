@@ -55,7 +55,7 @@ namespace CFS
 
 		public override CFS.Nodes.CachingStatus GetCachingStatus()
 		{
-			lock (this.statusLock())
+			lock (this.statusLock)
 			{
 				CFS.Nodes.CachingStatus nw = this.cachingStatus;
 				return nw;
@@ -68,7 +68,7 @@ namespace CFS
 		/// </summary>
 		public override void SetCachingStatus(CFS.Nodes.CachingStatus status)
 		{
-			lock (this.statusLock())
+			lock (this.statusLock)
 			{
 				this.cachingStatus = status;
 				if (this.cachingStatus == global::CFS.Nodes.CachingStatus.NotObsolete)
@@ -153,7 +153,7 @@ namespace CFS
 				directoryData = this.GetDataProvider().GetRecentlyModifiedDirectoryChildren(this.DatabaseId.Value, this.lastChildModification);
 			}
 			bool result = false;
-			lock (this.childLock())
+			lock (this.childLock)
 			{
 				IRemoteFileData remoteFileData = this.GetDataProvider().GetFile(this.DatabaseId.Value);
 				// Deleted children are pruned only when the server reports a removal date at least
@@ -171,7 +171,7 @@ namespace CFS
 					this.SetDirty(directoryData.DirectorySynchronized);
 					result = true;
 				}
-				lock (this.statusLock())
+				lock (this.statusLock)
 				{
 					this.SetRemoteData(remoteFileData);
 					this.SetDirty(directoryData.DirectorySynchronized);

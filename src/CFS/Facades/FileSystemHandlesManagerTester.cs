@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using IBardCoreStructure.FunctionalSubsystems.CachedFileSystem;
 using IBardCoreStructure;
 using IBardCoreStructure.HighLevelLogic.GUI;
-using IBardCommon.PlatformLoggingFramework;
-using IBardCommon.PlatformResourceManagement;
 using System.Drawing;
 
 namespace CFS.Facades
@@ -41,6 +39,7 @@ namespace CFS.Facades
 
             this.messageBox = tester.MessageBox;
             this.cacheContentView = tester.CacheView;
+            valid = true;
         }
 
         /// <summary>

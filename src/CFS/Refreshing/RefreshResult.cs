@@ -23,6 +23,14 @@ namespace CFS.Refreshing
             this.refreshed = refreshed;
         }
 
+        /// <summary>
+        /// With an event of its own, not yet set.
+        /// </summary>
+        public RefreshResult()
+            : this(new ManualResetEvent(false))
+        {
+        }
+
         public System.Threading.ManualResetEvent Refreshed
         {
             get { return refreshed; }

@@ -1,0 +1,10 @@
+namespace IBardCoreStructure.FunctionalSubsystems.CachedFileSystem
+{
+	public enum RefreshPriority
+	{
+		CalledExplicitlyOnTheList,
+		ChildretChecking,
+		Immediate,
+		FullContents
+	}
+}

@@ -1,0 +1,7 @@
+namespace IBardCoreStructure.FunctionalSubsystems.Crypt
+{
+	public enum EncryptionType
+	{
+		None
+	}
+}

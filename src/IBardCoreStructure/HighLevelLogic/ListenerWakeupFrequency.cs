@@ -1,0 +1,8 @@
+namespace IBardCoreStructure.HighLevelLogic
+{
+	public enum ListenerWakeupFrequency
+	{
+		Immediately,
+		MarkedOnly
+	}
+}

@@ -1,0 +1,9 @@
+namespace IBardCoreStructure.RemoteCommunication
+{
+	public enum DatabaseFileRecoveryState
+	{
+		Correct,
+		Deleted,
+		Damaged
+	}
+}

@@ -1,0 +1,8 @@
+namespace IBardCoreStructure.RemoteCommunication
+{
+	public enum SpecialFileType
+	{
+		Undefined,
+		ClonedDirectory
+	}
+}

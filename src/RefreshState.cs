@@ -1,0 +1,9 @@
+/// <summary>
+/// Where a RefreshOperation stands: queued, running, or done with its requesters signalled.
+/// </summary>
+internal enum RefreshState
+{
+	Queued,
+	Running,
+	Finished
+}

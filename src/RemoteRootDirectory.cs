@@ -1,0 +1,48 @@
+using CFS;
+using IBardCommon.Paths;
+using IBardCoreStructure.FunctionalSubsystems.Exceptions;
+using IBardCoreStructure.RemoteCommunication;
+
+/// <summary>
+/// The root of every path: internal id 0 and an empty visual path. Its children are fixed and
+/// present from the start: the user's storage folder, Shared with me and Shared by me.
+/// </summary>
+internal sealed class RemoteRootDirectory : CachedDirectory
+{
+	internal const ulong RootId = 0;
+
+	internal const ulong SharedWithMeId = 2;
+
+	internal const ulong SharedByMeId = 3;
+
+	public RemoteRootDirectory(IRemoteDataProvider rds, FileSystemCache cache)
+		: base(rds, cache, RootId, null, new SharedRootFileData(string.Empty))
+	{
+		AddSubdirectory(new DirectoryNode(rds, cache, this, rds.GetRootFolder(), false));
+		AddSubdirectory(new DocumentElement(rds, cache, SharedWithMeId, this, "Shared with me"));
+		AddSubdirectory(new SharedByMeFolder(rds, cache, SharedByMeId, this, "Shared by me"));
+	}
+
+	/// <summary>
+	/// The children are fixed, so there is nothing to fetch.
+	/// </summary>
+	protected override bool RefreshFromSource()
+	{
+		return false;
+	}
+
+	public override CachedElement CreateChildNode(string name)
+	{
+		throw new FileSystemElementNotFoundException(new IBardVisualRemotePath().Combine(name), null);
+	}
+
+	public override IBardVisualRemotePath GetVisualPath()
+	{
+		return new IBardVisualRemotePath();
+	}
+
+	public override IBardVisualRemotePath Combine(IBardVisualRemotePath path)
+	{
+		return path;
+	}
+}
