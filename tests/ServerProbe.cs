@@ -17,7 +17,7 @@ namespace CFS.Tests
 
 		public readonly ManualResetEvent Gate = new ManualResetEvent(true);
 		public readonly ManualResetEvent ListingStarted = new ManualResetEvent(false);
-		public Exception Failure;
+		public volatile Exception Failure;
 
 		public ServerProbe(IRemoteDataProvider server)
 		{

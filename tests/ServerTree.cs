@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using CFS;
+using CFS.Refreshing;
 using IBardCommon.Paths;
 using IBardCoreStructure.FunctionalSubsystems.CachedFileSystem;
 using Stubs;
@@ -49,6 +50,17 @@ namespace CFS.Tests
 		public InternalPath Resolve(params string[] names)
 		{
 			return FileSystem.GetOrCreateFullInternalIdPath(Visual(names));
+		}
+
+		/// <summary>
+		/// Refreshes the folder at once and waits for the result.
+		/// </summary>
+		public RefreshResult Refresh(InternalPath path)
+		{
+			RefreshResult result = new RefreshResult();
+			FileSystem.RefreshFolder(path, RefreshPriority.Immediate, result);
+			result.Refreshed.WaitOne();
+			return result;
 		}
 
 		public static IBardVisualRemotePath Visual(params string[] names)

@@ -113,6 +113,7 @@ namespace CFS
 			m_refreshStrategies[ RefreshPriority.CalledExplicitlyOnTheList ] = new ThreadSchedule( 10, TimeSpan.FromSeconds( 5 ), System.Threading.ThreadPriority.Normal );
 			m_refreshStrategies[ RefreshPriority.ChildretChecking ] = new ThreadSchedule( 2, TimeSpan.FromSeconds( 60 ), System.Threading.ThreadPriority.Lowest );
 			m_refreshStrategies[ RefreshPriority.Immediate ] = new ThreadSchedule( 15, TimeSpan.FromSeconds( 0 ), System.Threading.ThreadPriority.AboveNormal );
+			m_refreshStrategies[ RefreshPriority.FullContents ] = m_refreshStrategies[ RefreshPriority.Immediate ];
 		}
 	}
 
