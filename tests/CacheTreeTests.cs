@@ -110,6 +110,7 @@ namespace CFS.Tests
 				Assert.Null(contents.GetChildIfExists("zz"));
 				Assert.Empty(tree.FileSystem.GetFolder(docs).GetSnapshot().Files);
 
+				Thread.Sleep(50);
 				tree.Write("store/Docs/a._0.txt", "");
 				tree.Refresh(docs);
 				Assert.Equal("a._1.txt", tree.FileSystem.GetFolderContents(docs).CreateNewFileName("a.txt"));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -43,12 +42,9 @@ namespace CFS.Tests
 		/// </summary>
 		private static Func<string> Listen(FileSystemHandlesManager manager, ListenerWakeupFrequency frequency, InternalPath path)
 		{
-			List<ICacheChangeDescription> heard = new List<ICacheChangeDescription>();
 			ManualResetEvent got = new ManualResetEvent(false);
 			manager.AddChangeListener(changes =>
 			{
-				lock (heard)
-					heard.AddRange(changes);
 				if (changes.Any(c => c.ParentAffected.ToString() == path.ToString()))
 					got.Set();
 			}, frequency);

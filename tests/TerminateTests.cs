@@ -26,22 +26,28 @@ namespace CFS.Tests
 				.Count(names.Contains);
 		}
 
+		private static void WaitForNoLibraryThread()
+		{
+			DateTime deadline = DateTime.Now.AddSeconds(5);
+			while (LibraryThreads() > 0 && DateTime.Now < deadline)
+				Thread.Sleep(50);
+		}
+
 		[Fact]
 		public void TerminateEndsEveryLibraryThread()
 		{
-			int before = LibraryThreads();
+			// Threads of the other tests' instances may still be ending.
+			WaitForNoLibraryThread();
 			using (ServerTree tree = new ServerTree())
 			{
 				FileSystemHandlesManager manager = new FileSystemHandlesManager(tree.FileSystem, tree.User);
 				tree.FileSystem.GetFolderContents(tree.Resolve("store", "Docs"));
-				Assert.Equal(before + 10 + 2 + 15 + 1 + 1 + 2, LibraryThreads());
+				Assert.Equal(10 + 2 + 15 + 1 + 1 + 2, LibraryThreads());
 
 				manager.Terminate();
 
-				DateTime deadline = DateTime.Now.AddSeconds(5);
-				while (LibraryThreads() > before && DateTime.Now < deadline)
-					Thread.Sleep(50);
-				Assert.Equal(before, LibraryThreads());
+				WaitForNoLibraryThread();
+				Assert.Equal(0, LibraryThreads());
 			}
 		}
 	}
