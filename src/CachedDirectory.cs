@@ -353,6 +353,11 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 
 	public virtual bool TryRefresh()
 	{
+		// A mark made before this update began is cleared by it, as a path walk through the folder
+		// clears it; only a mark made while the update runs is left for the check below.
+		lock (statusLock)
+			if (GetCachingStatus() == CachingStatus.Obsolete)
+				SetCachingStatus(CachingStatus.NotObsolete);
 		try
 		{
 			// Runs without any lock held, so status changes made during the download can still be

@@ -35,9 +35,10 @@ internal sealed class RefreshScheduler
 	}
 
 	/// <summary>
-	/// A folder refreshed more recently than the schedule's interval is answered at once with
-	/// WasIgnored; otherwise the request joins the folder's queued or running operation, or a new
-	/// one is queued on the next worker of the schedule.
+	/// A valid folder refreshed more recently than the schedule's interval is answered at once with
+	/// WasIgnored; a folder that is not valid is refreshed whatever its age. Otherwise the request
+	/// joins the folder's queued or running operation, or a new one is queued on the next worker of
+	/// the schedule.
 	/// </summary>
 	public void RefreshFolder(CachedDirectory folder, ThreadSchedule schedule, IRefreshRequestResult result)
 	{
@@ -45,7 +46,7 @@ internal sealed class RefreshScheduler
 		if (!workers.TryGetValue(schedule, out scheduleWorkers))
 			throw new UnknownPriorityException(schedule);
 
-		if (!folder.IsExpired(schedule.GetInterval()))
+		if (folder.IsValid() && !folder.IsExpired(schedule.GetInterval()))
 		{
 			result.WasIgnored = true;
 			result.Refreshed.Set();

@@ -77,6 +77,38 @@ namespace CFS.Tests
 		}
 
 		[Fact]
+		public void RefreshClearsAnEarlierObsoleteMarkSoGetElementByIdPathEnds()
+		{
+			using (ServerTree tree = new ServerTree())
+			{
+				FileSystemHandlesManager manager = new FileSystemHandlesManager(tree.FileSystem, tree.User);
+				InternalPath sub;
+				using (IFileSystemHandle handle = manager.ObtainHandle(ServerTree.Visual("store", "Docs", "Sub")))
+				{
+					handle.GetContents();
+					sub = handle.GetInternalPath();
+				}
+				CachedDirectory docs = tree.FileSystem.GetFolder(sub.GetParent());
+				// Each release of the last handle marks Docs obsolete before the next listing begins;
+				// the second listing comes a moment after the first.
+				Func<bool> listedDocsIsValid = () =>
+				{
+					using (IFileSystemHandle handle = manager.ObtainHandle(sub.GetParent()))
+					{
+						handle.GetContents();
+						return docs.IsValid();
+					}
+				};
+
+				Assert.True(listedDocsIsValid());
+				Assert.True(listedDocsIsValid());
+				using (IFileSystemHandle handle = manager.ObtainHandle(sub))
+					Assert.Equal("Sub", handle.GetElement().Name);
+				manager.Terminate();
+			}
+		}
+
+		[Fact]
 		public void HandleReadsRefreshesAndVisitsItsPath()
 		{
 			using (ServerTree tree = new ServerTree())

@@ -120,11 +120,11 @@ namespace CFS.Tests
 				RefreshResult running = tree.FileSystem.RefreshFolderAsync(docs, null, RefreshPriority.Immediate);
 				tree.Probe.ListingStarted.WaitOne();
 				tree.FileSystem.MarkAsObsolete(docs);
+				Assert.Equal(CachingStatus.Obsolete, tree.FileSystem.GetFolder(sub).GetCachingStatus());
 				tree.Probe.Gate.Set();
 				running.Refreshed.WaitOne();
 
 				Assert.Equal(CachingStatus.Obsolete, tree.FileSystem.GetFolder(docs).GetCachingStatus());
-				Assert.Equal(CachingStatus.Obsolete, tree.FileSystem.GetFolder(sub).GetCachingStatus());
 				Assert.Equal(CachingStatus.NotObsolete, tree.FileSystem.GetFolder(docs.GetParent()).GetCachingStatus());
 			}
 		}
