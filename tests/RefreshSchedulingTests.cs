@@ -89,6 +89,36 @@ namespace CFS.Tests
 		}
 
 		[Fact]
+		public void SubfoldersRemovedWhileTheirChecksAreQueuedLeaveNoCheckUnset()
+		{
+			using (ServerTree tree = new ServerTree())
+			{
+				for (int i = 0; i < 10000; i++)
+					Directory.CreateDirectory(tree.Store("Big/d" + i));
+				InternalPath big = tree.Resolve("store", "Big");
+				long bigId = tree.FileSystem.GetFolder(big).DatabaseId.Value;
+				int started = 0;
+				tree.Probe.AfterListing = id =>
+				{
+					if (id == bigId)
+						for (int i = 10; i < 10000; i++)
+							Directory.Delete(tree.Store("Big/d" + i));
+					else if (Interlocked.Exchange(ref started, 1) == 0)
+						// Big is listed again, and loses its subfolders, while they are still queued.
+						tree.FileSystem.RefreshFolderAsync(big, DateTime.Now, RefreshPriority.Immediate).Refreshed.WaitOne();
+				};
+				int raised = 0;
+				tree.FileSystem.FolderRefreshed += (sender, e) => Interlocked.Increment(ref raised);
+
+				tree.FileSystem.GetFolderContents(big);
+
+				// Each of the two listings checks its subfolders and reports.
+				Assert.True(SpinWait.SpinUntil(() => raised == 2, 30000));
+				Assert.Equal(10, tree.FileSystem.GetFolder(big).Subdirectories.Count);
+			}
+		}
+
+		[Fact]
 		public void FailedRefreshesRaiseOrLeaveTheFolderObsolete()
 		{
 			using (ServerTree tree = new ServerTree())

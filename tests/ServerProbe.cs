@@ -6,8 +6,8 @@ using IBardCoreStructure.RemoteCommunication;
 namespace CFS.Tests
 {
 	/// <summary>
-	/// Passes every call on to the server, counting folder listings; a listing can be held at a gate
-	/// or made to fail.
+	/// Passes every call on to the server, counting folder listings; a listing can be held at a gate,
+	/// made to fail, or followed by a step of the test's.
 	/// </summary>
 	internal sealed class ServerProbe : IRemoteDataProvider
 	{
@@ -18,6 +18,7 @@ namespace CFS.Tests
 		public readonly ManualResetEvent Gate = new ManualResetEvent(true);
 		public readonly ManualResetEvent ListingStarted = new ManualResetEvent(false);
 		public volatile Exception Failure;
+		public Action<long> AfterListing;
 
 		public ServerProbe(IRemoteDataProvider server)
 		{
@@ -39,7 +40,10 @@ namespace CFS.Tests
 		public DirectoryData GetDirectoryChildren(long directoryId)
 		{
 			BeforeListing();
-			return server.GetDirectoryChildren(directoryId);
+			DirectoryData data = server.GetDirectoryChildren(directoryId);
+			if (AfterListing != null)
+				AfterListing(directoryId);
+			return data;
 		}
 
 		public DirectoryData GetRecentlyModifiedDirectoryChildren(long directoryId, DateTime modifiedAfter)

@@ -190,8 +190,9 @@ namespace CFS
 		{
 			get
 			{
-				// A child counts as synchronized whenever its parent is dirty, before its own
-				// flags are looked at.
+				// The parent's dirty flag holds its listing's DirectorySynchronized value (see
+				// DirectoryNode.RefreshFromSource), so a child of a synchronized folder counts as
+				// synchronized before its own flags are looked at.
 				if (this.parent != null && this.parent.IsDirty())
 				{
 					return true;

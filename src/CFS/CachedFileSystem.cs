@@ -252,15 +252,15 @@ namespace CFS
 		/// </summary>
 		private void AfterSuccessfulRefresh( CachedDirectory folder )
 		{
-			RefreshEntry [] resultArray = new RefreshEntry [ folder.GetSubdirectoryList().Count ];
-			for ( int i = 0; i < folder.GetSubdirectoryList().Count; i++ )
+			// A copy taken under the folder's child lock, so a refresh that adds or removes
+			// subfolders while this loop runs leaves no entry unset.
+			List<IDirectory> subdirectories;
+			lock ( folder.GetChildLock() )
+				subdirectories = new List<IDirectory>( folder.GetSubdirectoryList() );
+			RefreshEntry [] resultArray = new RefreshEntry [ subdirectories.Count ];
+			for ( int i = 0; i < subdirectories.Count; i++ )
 			{
-				// The guard stops indexing past the array if the subdirectory list grows while the
-				// loop runs.
-				if ( i >= resultArray.Length )
-					break;
-
-				resultArray[ i ].Folder = (CachedDirectory)(object)folder.GetSubdirectoryList()[ i ];
+				resultArray[ i ].Folder = (CachedDirectory)(object)subdirectories[ i ];
 				resultArray[ i ].Request = new CFS.Refreshing.RefreshResult();
 				m_fileActionDispatcher.RefreshFolder(
 					resultArray[ i ].Folder,
@@ -289,6 +289,8 @@ namespace CFS
 			// On termination, no event is raised.
 			if ( result == 0 ) //finish, so quit
 				return;
+			// Set by the last block's callback, so nothing uses it any more.
+			refreshingMonitor.Close();
 
 			uint refreshingExeptionsCounter = 0;
 			IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.FolderRefreshedEventArgs refreshedFolderArgs = new IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.FolderRefreshedEventArgs();

@@ -298,9 +298,7 @@ namespace CFS.Facades
 						foreach (IBardVisualRemotePath key in damagedPaths.Keys)
 						{
 							DateTime dateTime = damagedPaths[key];
-							// TimeSpan.Seconds is only the seconds part, 0 to 59, not the total.
-							// An entry 65 seconds old reads as 5 and is not processed yet.
-							if ((DateTime.Now - dateTime).Seconds > 5)
+							if ((DateTime.Now - dateTime).TotalSeconds > 5)
 							{
 								try
 								{
