@@ -7,6 +7,7 @@ using CFS.Nodes;
 using IBardCoreStructure.FunctionalSubsystems.CachedFileSystem;
 using IBardCoreStructure.HighLevelLogic;
 using IBardCoreStructure.HighLevelLogic.GUI;
+using IBardCoreStructure.RemoteCommunication;
 using Xunit;
 
 namespace CFS.Tests
@@ -104,6 +105,15 @@ namespace CFS.Tests
 				Assert.True(listedDocsIsValid());
 				using (IFileSystemHandle handle = manager.ObtainHandle(sub))
 					Assert.Equal("Sub", handle.GetElement().Name);
+
+				// Docs is obsolete again and its listing fails; were the lookup to retry it without
+				// end, the server would come back after five more listings, with no failure left.
+				int listings = tree.Probe.Listings;
+				tree.Probe.Failure = new RefreshFailedException("server busy");
+				new Thread(() => { SpinWait.SpinUntil(() => tree.Probe.Listings > listings + 5, 5000); tree.Probe.Failure = null; }).Start();
+				using (IFileSystemHandle handle = manager.ObtainHandle(sub))
+					Assert.Equal("Sub", handle.GetElement().Name);
+				Assert.NotNull(tree.Probe.Failure);
 				manager.Terminate();
 			}
 		}

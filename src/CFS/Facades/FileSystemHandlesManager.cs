@@ -71,7 +71,8 @@ namespace CFS.Facades
 
 			/// <summary>
 			/// If the parent folder is not valid, its contents are loaded first and the lookup runs
-			/// once more with no refresh. This keeps the recursion to a single extra step.
+			/// once more with no refresh, taking the parent as refreshed even if its listing failed.
+			/// This keeps the recursion to a single extra step.
 			/// </summary>
 			private IFileSystemElement GetElementCore(bool refreshed, RefreshPriority? refreshPriority)
 			{
@@ -98,9 +99,9 @@ namespace CFS.Facades
 					return cachedFile.CreateSnapshot();
 				}
 				CachedDirectory cachedDirectory2 = (CachedDirectory)element;
-				// A snapshot from the parent is returned only when the parent is valid or is the
-				// root. Otherwise the parent's contents are read first.
-				if (cachedDirectory.IsValid() || parent.IsRoot())
+				// A snapshot from the parent is returned only when the parent was refreshed, is valid
+				// or is the root. Otherwise the parent's contents are read first.
+				if (refreshed || cachedDirectory.IsValid() || parent.IsRoot())
 				{
 					return cachedDirectory2.GetSnapshot();
 				}
@@ -108,7 +109,7 @@ namespace CFS.Facades
 				using (IFileSystemHandle fileSystemHandle2 = manager.ObtainHandle(parent))
 				{
 					fileSystemHandle2.GetContents();
-					result = GetElementCore(refreshed: false, null);
+					result = GetElementCore(refreshed: true, null);
 				}
 				return result;
 			}
