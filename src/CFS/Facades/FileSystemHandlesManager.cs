@@ -81,37 +81,33 @@ namespace CFS.Facades
 					return manager.fileSystem.GetRoot();
 				}
 				InternalPath parent = internalPath.GetParent();
-				CachedDirectory cachedDirectory = manager.fileSystem.GetFolder(parent);
+				CachedDirectory parentDirectory = manager.fileSystem.GetFolder(parent);
 				if (refreshed && refreshPriority.HasValue)
 				{
 					// The parent is refreshed through a handle of its own, so its path stays
 					// referenced while the refresh runs.
-					using (IFileSystemHandle fileSystemHandle = manager.ObtainHandle(parent))
+					using (IFileSystemHandle parentHandle = manager.ObtainHandle(parent))
 					{
-						fileSystemHandle.Refresh(refreshPriority.Value);
+						parentHandle.Refresh(refreshPriority.Value);
 					}
 				}
 				ElementType elementType;
 				IFileSystemElement element = manager.fileSystem.GetElementByIdPath(internalPath, out elementType);
 				if (elementType == ElementType.FileEntry)
 				{
-					CachedFile cachedFile = (CachedFile)element;
-					return cachedFile.CreateSnapshot();
+					return ((CachedFile)element).CreateSnapshot();
 				}
-				CachedDirectory cachedDirectory2 = (CachedDirectory)element;
 				// A snapshot from the parent is returned only when the parent was refreshed, is valid
 				// or is the root. Otherwise the parent's contents are read first.
-				if (refreshed || cachedDirectory.IsValid() || parent.IsRoot())
+				if (refreshed || parentDirectory.IsValid() || parent.IsRoot())
 				{
-					return cachedDirectory2.GetSnapshot();
+					return ((CachedDirectory)element).GetSnapshot();
 				}
-				IFileSystemElement result;
-				using (IFileSystemHandle fileSystemHandle2 = manager.ObtainHandle(parent))
+				using (IFileSystemHandle parentHandle = manager.ObtainHandle(parent))
 				{
-					fileSystemHandle2.GetContents();
-					result = GetElementCore(refreshed: true, null);
+					parentHandle.GetContents();
+					return GetElementCore(refreshed: true, null);
 				}
-				return result;
 			}
 
 			public IDirectory GetContents()
@@ -246,7 +242,7 @@ namespace CFS.Facades
 					Interlocked.Increment(ref pollCounter);
 					lock (listenersLock)
 					{
-						List<ListenerOptions> list = new List<ListenerOptions>();
+						List<ListenerOptions> droppedListeners = new List<ListenerOptions>();
 						foreach (ListenerOptions item in listeners)
 						{
 							// With PollCount set to pollCounter after each delivery, this test
@@ -267,21 +263,21 @@ namespace CFS.Facades
 								{
 									Logger.WriteException(userContext, ex);
 								}
-								catch (System.Net.Sockets.SocketException ex2)
+								catch (System.Net.Sockets.SocketException ex)
 								{
-									Logger.WriteException(userContext, ex2);
-									list.Add(item);
+									Logger.WriteException(userContext, ex);
+									droppedListeners.Add(item);
 								}
-								catch (System.Runtime.Remoting.RemotingException ex3)
+								catch (System.Runtime.Remoting.RemotingException ex)
 								{
-									Logger.WriteException(userContext, ex3);
-									list.Add(item);
+									Logger.WriteException(userContext, ex);
+									droppedListeners.Add(item);
 								}
 							}
 						}
-						foreach (ListenerOptions item2 in list)
+						foreach (ListenerOptions item in droppedListeners)
 						{
-							listeners.Remove(item2);
+							listeners.Remove(item);
 						}
 					}
 				}
@@ -295,11 +291,10 @@ namespace CFS.Facades
 				{
 					lock (damagedPathsLock)
 					{
-						List<IBardVisualRemotePath> list = new List<IBardVisualRemotePath>();
+						List<IBardVisualRemotePath> handledPaths = new List<IBardVisualRemotePath>();
 						foreach (IBardVisualRemotePath key in damagedPaths.Keys)
 						{
-							DateTime dateTime = damagedPaths[key];
-							if ((DateTime.Now - dateTime).TotalSeconds > 5)
+							if ((DateTime.Now - damagedPaths[key]).TotalSeconds > 5)
 							{
 								try
 								{
@@ -315,24 +310,24 @@ namespace CFS.Facades
 								catch (CannotRetrieveFolderDataException)
 								{
 								}
-								catch (FileSystemElementNotFoundException ex4)
+								catch (FileSystemElementNotFoundException ex)
 								{
-									Logger.WriteException(userContext, ex4);
+									Logger.WriteException(userContext, ex);
 								}
-								catch (RemoteFileSystemException ex5)
+								catch (RemoteFileSystemException ex)
 								{
-									Logger.WriteException(userContext, ex5);
+									Logger.WriteException(userContext, ex);
 								}
-								catch (Exception ex6)
+								catch (Exception ex)
 								{
-									Logger.WriteException(userContext, ex6);
+									Logger.WriteException(userContext, ex);
 								}
 								// The entry is removed whether the refresh worked or failed, so
 								// each report is retried only once.
-								list.Add(key);
+								handledPaths.Add(key);
 							}
 						}
-						foreach (IBardVisualRemotePath item in list)
+						foreach (IBardVisualRemotePath item in handledPaths)
 						{
 							damagedPaths.Remove(item);
 						}
@@ -353,13 +348,13 @@ namespace CFS.Facades
 			lock (listenersLock)
 			{
 				CacheChangeDescription cacheChangeDescription = new CacheChangeDescription(idPath, internalChange);
-				List<ICacheChangeDescription> list = new List<ICacheChangeDescription>();
-				list.Add(cacheChangeDescription);
+				List<ICacheChangeDescription> changes = new List<ICacheChangeDescription>();
+				changes.Add(cacheChangeDescription);
 				foreach (ListenerOptions item in listeners)
 				{
 					if (item.WakeupFrequency == ListenerWakeupFrequency.Immediately)
 					{
-						item.ChangedCallback(list);
+						item.ChangedCallback(changes);
 					}
 					else
 					{
@@ -379,21 +374,21 @@ namespace CFS.Facades
 			lock (nodesLock)
 			{
 				rootNode.referenceAmount++;
-				FileSystemHandlesManagerNode fileSystemHandlesManagerNode2 = rootNode;
+				FileSystemHandlesManagerNode node = rootNode;
 				foreach (ulong item in idPath.IdPath)
 				{
-					if (fileSystemHandlesManagerNode2.subNodes.TryGetValue(item, out var value))
+					if (node.subNodes.TryGetValue(item, out var child))
 					{
-						value.referenceAmount++;
-						fileSystemHandlesManagerNode2 = value;
+						child.referenceAmount++;
+						node = child;
 						continue;
 					}
-					FileSystemHandlesManagerNode fileSystemHandlesManagerNode3 = new FileSystemHandlesManagerNode();
-					fileSystemHandlesManagerNode3.referenceAmount = 1;
-					fileSystemHandlesManagerNode2.subNodes.Add(item, fileSystemHandlesManagerNode3);
-					fileSystemHandlesManagerNode2 = fileSystemHandlesManagerNode3;
+					FileSystemHandlesManagerNode newNode = new FileSystemHandlesManagerNode();
+					newNode.referenceAmount = 1;
+					node.subNodes.Add(item, newNode);
+					node = newNode;
 				}
-				if (fileSystemHandlesManagerNode2.referenceAmount == 1)
+				if (node.referenceAmount == 1)
 				{
 					currentTester.DebugToText("Path referenced: " + idPath);
 				}
@@ -407,17 +402,17 @@ namespace CFS.Facades
 		/// </summary>
 		public bool CheckPath(InternalPath idPath)
 		{
-			FileSystemHandlesManagerNode fileSystemHandlesManagerNode;
+			FileSystemHandlesManagerNode node;
 			lock (nodesLock)
 			{
-				fileSystemHandlesManagerNode = rootNode;
+				node = rootNode;
 				for (int i = 0; i < idPath.IdPath.Count; i++)
 				{
 					ulong key = idPath.IdPath[i];
-					if (fileSystemHandlesManagerNode.subNodes.ContainsKey(key))
+					if (node.subNodes.ContainsKey(key))
 					{
-						FileSystemHandlesManagerNode fileSystemHandlesManagerNode2 = (fileSystemHandlesManagerNode = fileSystemHandlesManagerNode.subNodes[key]);
-						if (fileSystemHandlesManagerNode2.referenceAmount != 0 || i == idPath.IdPath.Count - 1)
+						node = node.subNodes[key];
+						if (node.referenceAmount != 0 || i == idPath.IdPath.Count - 1)
 						{
 							continue;
 						}
@@ -442,28 +437,27 @@ namespace CFS.Facades
 			lock (nodesLock)
 			{
 				rootNode.referenceAmount--;
-				FileSystemHandlesManagerNode fileSystemHandlesManagerNode2 = rootNode;
-				List<ulong> list = new List<ulong>();
-				bool flag = false;
+				FileSystemHandlesManagerNode node = rootNode;
+				List<ulong> unreferencedPrefix = new List<ulong>();
+				bool reachedZero = false;
 				foreach (ulong item in idPath.IdPath)
 				{
-					if (fileSystemHandlesManagerNode2.subNodes.ContainsKey(item))
+					if (node.subNodes.ContainsKey(item))
 					{
-						FileSystemHandlesManagerNode fileSystemHandlesManagerNode3 = fileSystemHandlesManagerNode2.subNodes[item];
-						fileSystemHandlesManagerNode3.referenceAmount--;
-						fileSystemHandlesManagerNode2 = fileSystemHandlesManagerNode3;
-						if (!flag)
+						node = node.subNodes[item];
+						node.referenceAmount--;
+						if (!reachedZero)
 						{
-							list.Add(item);
+							unreferencedPrefix.Add(item);
 						}
-						if (fileSystemHandlesManagerNode3.referenceAmount == 0)
+						if (node.referenceAmount == 0)
 						{
-							flag = true;
+							reachedZero = true;
 							continue;
 						}
-						if (fileSystemHandlesManagerNode3.referenceAmount < 0)
+						if (node.referenceAmount < 0)
 						{
-							fileSystemHandlesManagerNode3.referenceAmount = 0;
+							node.referenceAmount = 0;
 							// The count is set back to zero before throwing, so a stray extra
 							// release does not leave a negative count behind.
 							throw new InvalidOperationException("Path reference not found");
@@ -472,9 +466,9 @@ namespace CFS.Facades
 					}
 					throw new InvalidOperationException("Path reference not found");
 				}
-				if (flag)
+				if (reachedZero)
 				{
-					InternalPath internalPath = new InternalPath(list);
+					InternalPath internalPath = new InternalPath(unreferencedPrefix);
 					fileSystem.MarkAsObsolete(internalPath);
 					currentTester.DebugToText("Path no longer referenced: " + internalPath);
 				}
@@ -535,7 +529,7 @@ namespace CFS.Facades
 
 		public void NotifySharingStatusChange(InternalPath idPath)
 		{
-			MarkChangeInPath(new InternalPath(new ulong[] { 3uL }), internalChange: true);
+			MarkChangeInPath(new InternalPath(new ulong[] { RemoteRootDirectory.SharedByMeId }), internalChange: true);
 		}
 
 		public void NotifyChangeInNotSharingParent(IBardVisualRemotePath path)
