@@ -18,14 +18,14 @@ internal sealed class NodeCollection
     }
 
     /// <summary>
-    /// Removes and returns every operation whose id path passes through the given server id; empty
+    /// Removes and returns every operation whose id path passes through the given internal id; empty
     /// result when none match.
     /// </summary>
-    public IEnumerable<RefreshOperation> RemoveContainingId(ulong rootOnServer)
+    public IEnumerable<RefreshOperation> RemoveContainingId(ulong id)
     {
         List<RefreshOperation> found = operations.FindAll(delegate (RefreshOperation operation)
         {
-            return operation.GetInternalPath().IdPath.Contains(rootOnServer);
+            return operation.GetInternalPath().IdPath.Contains(id);
         });
         foreach (RefreshOperation op in found)
         {
@@ -39,13 +39,13 @@ internal sealed class NodeCollection
     public RefreshOperation TakeByPath(InternalPath path)
     {
         // Compares paths with ==, so the outcome depends on how InternalPath defines equality.
-        RefreshOperation toRemove = operations.Find(delegate (RefreshOperation f)
+        RefreshOperation operation = operations.Find(delegate (RefreshOperation candidate)
         {
-            return f.GetInternalPath() == path;
+            return candidate.GetInternalPath() == path;
         });
         // When nothing matches, Find returns null, Remove does nothing, and null is returned.
-        operations.Remove(toRemove);
-        return toRemove;
+        operations.Remove(operation);
+        return operation;
     }
 
 
@@ -72,7 +72,7 @@ internal sealed class NodeCollection
     {
         // Matches only the last id of the path and leaves the operation queued; the first match
         // wins.
-        return operations.Find(delegate (RefreshOperation f) { return f.GetInternalPath().Last == id; });
+        return operations.Find(delegate (RefreshOperation operation) { return operation.GetInternalPath().Last == id; });
     }
 
 

@@ -9,18 +9,18 @@ using IBardCoreStructure.FunctionalSubsystems.CachedFileSystem;
 internal sealed class RefreshOperation
 {
     readonly List<IRefreshRequestResult> mRefreshRequests;
-    readonly CachedDirectory mEntity;
+    readonly CachedDirectory mDirectory;
     RefreshState mState;
     System.Exception mException;
     bool mStructureUpdate;
 
     readonly object mSync = new Object();
 
-    internal RefreshOperation(CachedDirectory current_element, IRefreshRequestResult refResult)
+    internal RefreshOperation(CachedDirectory directory, IRefreshRequestResult refResult)
     {
-        mEntity = current_element;
+        mDirectory = directory;
         // Capacity 1 because most refreshes have just the requester that started them.
-        mRefreshRequests = new System.Collections.Generic.List<IRefreshRequestResult>(1);
+        mRefreshRequests = new List<IRefreshRequestResult>(1);
         mRefreshRequests.Add(refResult);
     }
 
@@ -49,7 +49,7 @@ internal sealed class RefreshOperation
 
     internal IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.InternalPath GetInternalPath()
     {
-        return mEntity.GetInternalPath();
+        return mDirectory.GetInternalPath();
     }
 
     internal void Run()
@@ -59,7 +59,7 @@ internal sealed class RefreshOperation
         {
             // TryRefresh handles refresh failures itself, so only other exceptions are stored here
             // and passed on to the requesters.
-            mStructureUpdate = mEntity.TryRefresh();
+            mStructureUpdate = mDirectory.TryRefresh();
         }
         catch (System.Exception e)
         {
@@ -79,11 +79,11 @@ internal sealed class RefreshOperation
         // or added after the state already reads Finished.
         lock (mSync)
         {
-            foreach (var rr in mRefreshRequests)
+            foreach (var request in mRefreshRequests)
             {
-                rr.ExceptionRaised = mException;
-                rr.SomethingChanged = mStructureUpdate;
-                rr.Refreshed.Set();
+                request.ExceptionRaised = mException;
+                request.SomethingChanged = mStructureUpdate;
+                request.Refreshed.Set();
             }
         }
     }
@@ -109,6 +109,6 @@ internal sealed class RefreshOperation
 
     public override string ToString()
     {
-        return mEntity.InternalId.ToString();
+        return mDirectory.InternalId.ToString();
     }
 }

@@ -40,14 +40,12 @@ namespace CFS
 			this.queue = new NodeCollection();
 			this.workerThread = new Thread(new ThreadStart(delegate()
 			{
-				object o = this.queue;
-
 				// Lock order everywhere is queue, then currentLock, then the current operation's
 				// result lock; EnterLocks follows the same order so callers can't deadlock against
 				// this loop.
 				while (true)
 				{
-					lock (o)
+					lock (this.queue)
 					{
 						// Waits only while the queue is empty and no stop was asked for; Stop
 						// pulses under the same lock, so the wake-up can't be missed.
@@ -55,7 +53,7 @@ namespace CFS
 						{
 							if (!this.stopRequested)
 							{
-								Monitor.Wait(o);
+								Monitor.Wait(this.queue);
 							}
 						}
 						if (this.stopRequested)
@@ -128,19 +126,19 @@ namespace CFS
 			return result;
 		}
 
-		public RefreshOperation FindNodeByPath(InternalPath path)
+		public RefreshOperation TakeNodeByPath(InternalPath path)
 		{
 			lock (this.queue)
 			{
 				// Takes the operation out of the queue, and the pulse wakes the worker so it can
 				// re-check queue state.
-				RefreshOperation nw = this.queue.TakeByPath(path);
-				if (nw == null)
+				RefreshOperation operation = this.queue.TakeByPath(path);
+				if (operation == null)
 				{
 					throw new Exception(StringDecoder.DecodeString(-293779223));
 				}
 				Monitor.Pulse(this.queue);
-				return nw;
+				return operation;
 			}
 		}
 
@@ -153,12 +151,11 @@ namespace CFS
 			}
 		}
 
-		public IEnumerable<RefreshOperation> GetChildNodes(ulong id)
+		public IEnumerable<RefreshOperation> TakeChildNodes(ulong id)
 		{
 			lock (this.queue)
 			{
-				IEnumerable<RefreshOperation> result = this.queue.RemoveContainingId(id);
-				return result;
+				return this.queue.RemoveContainingId(id);
 			}
 		}
 

@@ -57,8 +57,7 @@ namespace CFS
 		{
 			lock (this.statusLock)
 			{
-				CFS.Nodes.CachingStatus nw = this.cachingStatus;
-				return nw;
+				return this.cachingStatus;
 			}
 		}
 
@@ -71,7 +70,7 @@ namespace CFS
 			lock (this.statusLock)
 			{
 				this.cachingStatus = status;
-				if (this.cachingStatus == global::CFS.Nodes.CachingStatus.NotObsolete)
+				if (this.cachingStatus == CFS.Nodes.CachingStatus.NotObsolete)
 				{
 					this.childrenLoaded = false;
 				}
@@ -113,22 +112,22 @@ namespace CFS
 					result = true;
 				}
 			}
-			foreach (IDirectory current2 in removedDirectories)
+			foreach (IDirectory current in removedDirectories)
 			{
-				RemoveSubdirectory(current2);
+				RemoveSubdirectory(current);
 			}
 			ICollection<IFile> removedFiles = new List<IFile>();
-			foreach (IFile current3 in GetFileList())
+			foreach (IFile current in GetFileList())
 			{
-				if (!directoryChildIds.Contains(current3.DatabaseId.Value))
+				if (!directoryChildIds.Contains(current.DatabaseId.Value))
 				{
-					removedFiles.Add(current3);
+					removedFiles.Add(current);
 					result = true;
 				}
 			}
-			foreach (IFile current4 in removedFiles)
+			foreach (IFile current in removedFiles)
 			{
-				RemoveFile(current4);
+				RemoveFile(current);
 			}
 			return result;
 		}
@@ -139,9 +138,7 @@ namespace CFS
 		/// </summary>
 		protected override bool RefreshFromSource()
 		{
-			DirectoryData emptyData = new DirectoryData();
-			emptyData.Files = new List<IRemoteFileData>();
-			DirectoryData directoryData = emptyData;
+			DirectoryData directoryData;
 			if (!this.childrenLoaded)
 			{
 				directoryData = this.GetDataProvider().GetDirectoryChildren(this.DatabaseId.Value);
