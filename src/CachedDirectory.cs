@@ -24,7 +24,7 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 	private List<IDirectory> m_subdirs;
 	private List<IFile> m_files;
 
-	private readonly ElementIndex m_tree;
+	private readonly ElementIndex m_index;
 	private bool m_isDirty;
 	protected CachingStatus cachingStatus;
 
@@ -39,16 +39,16 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 	protected object childLock = new object();
 	protected object statusLock = new object();
 
-	protected CachedDirectory(IRemoteDataProvider rds, FileSystemCache ds, CachedDirectory parent, IRemoteFileData fileInstance):base(ds, parent, fileInstance)
+	protected CachedDirectory(IRemoteDataProvider dataProvider, FileSystemCache cache, CachedDirectory parent, IRemoteFileData remoteData):base(cache, parent, remoteData)
 	{
-		setUp(rds);
-		m_tree = new ElementIndex(this);
+		setUp(dataProvider);
+		m_index = new ElementIndex(this);
 	}
 
-	protected CachedDirectory( IRemoteDataProvider rds, FileSystemCache ds, ulong newInternalId, CachedDirectory parent, IRemoteFileData fileInstance):base(ds, newInternalId, parent, fileInstance)
+	protected CachedDirectory( IRemoteDataProvider dataProvider, FileSystemCache cache, ulong internalId, CachedDirectory parent, IRemoteFileData remoteData):base(cache, internalId, parent, remoteData)
 	{
-		setUp(rds);
-		m_tree = new ElementIndex(this);
+		setUp(dataProvider);
+		m_index = new ElementIndex(this);
 	}
 
 	/// <summary>
@@ -63,7 +63,7 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 
 	internal ElementIndex GetIndex()
 	{
-		return m_tree;
+		return m_index;
 	}
 
 	internal List<IDirectory> GetSubdirectoryList()
@@ -159,9 +159,9 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 		return mRemoteService;
 	}
 
-	private void setUp(IRemoteDataProvider rds)
+	private void setUp(IRemoteDataProvider dataProvider)
 	{
-		mRemoteService = rds;
+		mRemoteService = dataProvider;
 
 		m_subdirs = new List<IDirectory>();
 		m_files = new List<IFile>();
@@ -278,34 +278,29 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 	/// <summary>
 	/// Adds the children the server reports and updates the data of the known ones.
 	/// </summary>
-	/// <param name="fileSetInstanceCollection">The children as listed by the server</param>
+	/// <param name="serverChildren">The children as listed by the server</param>
 	/// <returns>Does something change?</returns>
-	protected bool SynchronizeChildren(ICollection<IRemoteFileData> fileSetInstanceCollection)
+	protected bool SynchronizeChildren(ICollection<IRemoteFileData> serverChildren)
 	{
 		// A null listing reports no change and leaves the children as they are. Children the
 		// server no longer lists are never removed here.
-		if (fileSetInstanceCollection == null)
+		if (serverChildren == null)
 			return false;
 
 		bool somethingChanged = false;
-		IRemoteFileData serverFile;
 		IDirectory directoryFoundInCache;
 		IFile fileFoundInCache;
 		DirectoryNode subDir;
-		CachedFile member;
-		long fileId;
+		CachedFile cachedFile;
 
 		//Which one is in server currently? Update existing and create new
-		foreach (IRemoteFileData f in fileSetInstanceCollection)
+		foreach (IRemoteFileData serverFile in serverChildren)
 		{
-			serverFile = f;
-
 			if (serverFile.IsFolder)
 			{
-				fileId = serverFile.Id;
 				// The cast assumes a folder Id never maps to a file in the index. If it did, this
 				// line would throw InvalidCastException.
-				directoryFoundInCache = (IDirectory)GetIndex().GetElement(fileId);
+				directoryFoundInCache = (IDirectory)GetIndex().GetElement(serverFile.Id);
 
 				//the element does not exist in the cache
 				if (directoryFoundInCache == null)
@@ -325,24 +320,23 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 			}
 			else
 			{
-				fileId = serverFile.Id;
-				fileFoundInCache = (IFile)GetIndex().GetElement(fileId);
+				fileFoundInCache = (IFile)GetIndex().GetElement(serverFile.Id);
 
 				//new element
 				if (fileFoundInCache == null)
 				{
-					member = new CachedFile(provider, this, serverFile);
-					AddFile(member);
+					cachedFile = new CachedFile(provider, this, serverFile);
+					AddFile(cachedFile);
 					somethingChanged = true;
 				}
 				else
 				{
 					// With "as", a cached element that is not a CachedFile becomes null, and the
 					// next line then throws.
-					member = fileFoundInCache as CachedFile;
-					if (HasChanged(member.GetRemoteData(), serverFile))
+					cachedFile = fileFoundInCache as CachedFile;
+					if (HasChanged(cachedFile.GetRemoteData(), serverFile))
 						somethingChanged = true;
-					member.SetRemoteData(serverFile);
+					cachedFile.SetRemoteData(serverFile);
 					//update existing
 				}
 			}
@@ -388,7 +382,7 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 
 	public override void Accept(IFileSystemElementVisitor visitor)
 	{
-		visitor.Visit((IDirectory)this); //do not Accept children!
+		visitor.Visit(this); //do not Accept children!
 	}
 
 	/// <summary>

@@ -28,8 +28,8 @@ internal sealed class CachedFile : CachedElement, IFile, IFileSystemElement
         get
         {
             // Reads the remote data twice; the two reads may differ if it changes in between.
-            return (GetRemoteData().RecoveryState == DatabaseFileRecoveryState.Correct)
-                ? false : ((GetRemoteData().RecoveryState == DatabaseFileRecoveryState.Deleted) ? false : true);
+            return GetRemoteData().RecoveryState != DatabaseFileRecoveryState.Correct
+                && GetRemoteData().RecoveryState != DatabaseFileRecoveryState.Deleted;
         }
     }
 
@@ -40,6 +40,6 @@ internal sealed class CachedFile : CachedElement, IFile, IFileSystemElement
 
     public override void Accept(IFileSystemElementVisitor visitor)
     {
-        visitor.Visit((IFile)this);
+        visitor.Visit(this);
     }
 }

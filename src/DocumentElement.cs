@@ -14,8 +14,8 @@ using IBardCoreStructure.RemoteCommunication;
 /// </summary>
 internal sealed class DocumentElement : RemoteListSyncDirectory
 {
-    public DocumentElement(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
-        : base(rds, cache, internalId, parent, name)
+    public DocumentElement(IRemoteDataProvider dataProvider, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+        : base(dataProvider, cache, internalId, parent, name)
     {
     }
 

@@ -7,8 +7,8 @@ using IBardCoreStructure.RemoteCommunication;
 /// </summary>
 internal abstract class RemoteDirectoryElement : CachedDirectory
 {
-	protected RemoteDirectoryElement(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
-		: base(rds, cache, internalId, parent, new SharedRootFileData(name))
+	protected RemoteDirectoryElement(IRemoteDataProvider dataProvider, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+		: base(dataProvider, cache, internalId, parent, new SharedRootFileData(name))
 	{
 	}
 }

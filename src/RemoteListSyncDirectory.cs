@@ -12,8 +12,8 @@ using System.Collections.Generic;
 /// </summary>
 internal abstract class RemoteListSyncDirectory : RemoteDirectoryElement
 {
-    protected RemoteListSyncDirectory(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
-        : base(rds, cache, internalId, parent, name)
+    protected RemoteListSyncDirectory(IRemoteDataProvider dataProvider, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+        : base(dataProvider, cache, internalId, parent, name)
     {
     }
 

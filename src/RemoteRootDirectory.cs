@@ -15,12 +15,12 @@ internal sealed class RemoteRootDirectory : CachedDirectory
 
 	internal const ulong SharedByMeId = 3;
 
-	public RemoteRootDirectory(IRemoteDataProvider rds, FileSystemCache cache)
-		: base(rds, cache, RootId, null, new SharedRootFileData(string.Empty))
+	public RemoteRootDirectory(IRemoteDataProvider dataProvider, FileSystemCache cache)
+		: base(dataProvider, cache, RootId, null, new SharedRootFileData(string.Empty))
 	{
-		AddSubdirectory(new DirectoryNode(rds, cache, this, rds.GetRootFolder(), false));
-		AddSubdirectory(new DocumentElement(rds, cache, SharedWithMeId, this, "Shared with me"));
-		AddSubdirectory(new SharedByMeFolder(rds, cache, SharedByMeId, this, "Shared by me"));
+		AddSubdirectory(new DirectoryNode(dataProvider, cache, this, dataProvider.GetRootFolder(), false));
+		AddSubdirectory(new DocumentElement(dataProvider, cache, SharedWithMeId, this, "Shared with me"));
+		AddSubdirectory(new SharedByMeFolder(dataProvider, cache, SharedByMeId, this, "Shared by me"));
 	}
 
 	/// <summary>

@@ -13,8 +13,8 @@ using IBardCoreStructure.RemoteCommunication;
 /// </summary>
 internal sealed class SharedByMeFolder : RemoteListSyncDirectory
 {
-    public SharedByMeFolder(IRemoteDataProvider rds, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
-        : base(rds, cache, internalId, parent, name)
+    public SharedByMeFolder(IRemoteDataProvider dataProvider, FileSystemCache cache, ulong internalId, CachedDirectory parent, string name)
+        : base(dataProvider, cache, internalId, parent, name)
     {
     }
 

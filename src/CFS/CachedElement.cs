@@ -165,16 +165,7 @@ namespace CFS
 		{
 			get
 			{
-				bool result;
-				if (this.DatabaseParentId.HasValue)
-				{
-					result = true;
-				}
-				else
-				{
-					result = false;
-				}
-				return result;
+				return this.DatabaseParentId.HasValue;
 			}
 		}
 
@@ -235,9 +226,7 @@ namespace CFS
 		{
 			get
 			{
-				DateTime? localDate = this.remoteData.LocalModificationDate;
-				DateTime minDate = CachedElement.MinDate;
-				if (localDate.HasValue && localDate.GetValueOrDefault() == minDate)
+				if (this.remoteData.LocalModificationDate == CachedElement.MinDate)
 				{
 					return null;
 				}
