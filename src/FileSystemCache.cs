@@ -223,14 +223,13 @@ internal sealed class FileSystemCache
     }
     public IFileSystemElement GetElement(InternalPath p)
     {
-        CFS.ElementType T;
-        return GetElementWithKind(p, out T);
+        CFS.ElementType elementType;
+        return GetElementWithKind(p, out elementType);
     }
 
     public IFileSystemElement GetElementWithKind(InternalPath p, out CFS.ElementType elementType)
     {
-        Action<IFileSystemElement> Action = _ => { };
-        return GetFileSystemElement(p, Action, out elementType);
+        return GetFileSystemElement(p, _ => { }, out elementType);
     }
 
     public IBardVisualRemotePath GetVisualPath(InternalPath p)
@@ -242,14 +241,13 @@ internal sealed class FileSystemCache
         return path;
     }
 
-    public ICollection<CachedDirectory> GetAllCachedFiles()
+    public ICollection<CachedDirectory> GetAllCachedFolders()
     {
         lock (_LockObject)
         {
             // The root itself is never added, and only children that pass IsValid are returned,
             // though their subtrees are always walked.
-            List<CachedDirectory> yames = GetDescendantsRecursivelyOfRootDirectory(GetRootNode(), null);
-            return yames;
+            return GetDescendantsRecursivelyOfRootDirectory(GetRootNode(), null);
         }
     }
 
@@ -258,8 +256,6 @@ internal sealed class FileSystemCache
         CachedDirectory parent = GetDirectory(p);
 
         IRemoteFileData data;
-        IFileSystemElement cachedNewParent;
-        CachedFile cachedNewFile;
         try
         {
             // Goes straight to the server without taking _LockObject; a missing child or
@@ -271,13 +267,11 @@ internal sealed class FileSystemCache
             {
                 // A folder comes back as a locked snapshot of a new DirectoryNode rather than as
                 // the node itself.
-                cachedNewParent = new DirectoryNode(_RemoteDataProvider, this, parent, data, false, true, null).GetLockedSnapshot();
-                return cachedNewParent;
+                return new DirectoryNode(_RemoteDataProvider, this, parent, data, false, true, null).GetLockedSnapshot();
             }
             else
             {
-                cachedNewFile = new CachedFile(this, parent, data);
-                return cachedNewFile;
+                return new CachedFile(this, parent, data);
             }
         }
         catch (WebServiceFileNotFoundException)
@@ -287,10 +281,6 @@ internal sealed class FileSystemCache
         catch (CannotRetrieveFolderDataException)
         {
             return null;
-        }
-        catch
-        {
-            throw;
         }
     }
 

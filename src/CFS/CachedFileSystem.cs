@@ -69,7 +69,7 @@ namespace CFS
 		private readonly System.Threading.ManualResetEvent m_backgroundThreadFinishEvent;
 		private readonly Dictionary<RefreshPriority, ThreadSchedule> m_refreshStrategies;
 		private readonly RefreshScheduler m_fileActionDispatcher;
-		private readonly FileSystemCache m_remoteDataProvider;
+		private readonly FileSystemCache m_cache;
 		private readonly System.Threading.Thread m_backgroundTimerThread;
 		private readonly ILoggedUserContext m_loggedUserContext;
 		private ThreadSafeEventWrapper<IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.FolderRefreshedEventArgs> m_folderRefreshed = new ThreadSafeEventWrapper<IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.FolderRefreshedEventArgs>();
@@ -88,14 +88,14 @@ namespace CFS
 				throw new System.ArgumentNullException( "loggedUserContext" );
 
 			m_loggedUserContext = loggedUserContext;
-			m_remoteDataProvider = new FileSystemCache( dataProvider, springApiClient );
+			m_cache = new FileSystemCache( dataProvider, springApiClient );
 			m_refreshStrategies = new Dictionary<RefreshPriority, ThreadSchedule>();
 			InitializeRefreshStrategies();
 
 			m_backgroundThreadFinishEvent = new System.Threading.ManualResetEvent( false );
 			// The dispatcher receives every schedule, so the strategies must be filled in before
 			// this line.
-			m_fileActionDispatcher = new RefreshScheduler( m_remoteDataProvider, m_refreshStrategies.Values );
+			m_fileActionDispatcher = new RefreshScheduler( m_cache, m_refreshStrategies.Values );
 			// Started last, so the timer loop never sees fields that are not yet assigned.
 			m_backgroundTimerThread = new System.Threading.Thread( BackgroundTimerLoop );
 			m_backgroundTimerThread.Name = "CFS - Background thread";
@@ -124,7 +124,7 @@ namespace CFS
 		/// </summary>
 		public IDirectory GetRoot()
 		{
-			return m_remoteDataProvider.GetRootNode().GetLockedSnapshot();
+			return m_cache.GetRootNode().GetLockedSnapshot();
 		}
 
 		/// <summary>
@@ -162,9 +162,7 @@ namespace CFS
 						throw new IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.Exceptions.CannotRetrieveFolderDataException( refreshingHandles.ExceptionRaised );
 				}
 
-				IDirectory result = m_remoteDataProvider.GetDirectory( path ).GetLockedSnapshot();
-
-				return result;
+				return m_cache.GetDirectory( path ).GetLockedSnapshot();
 			}
 			catch ( IBardCoreStructure.FunctionalSubsystems.Exceptions.FileSystemElementNotFoundException )
 			{
@@ -182,7 +180,7 @@ namespace CFS
 		{
 			try
 			{
-				CachedDirectory folder = m_remoteDataProvider.GetDirectory( path );
+				CachedDirectory folder = m_cache.GetDirectory( path );
 
 				if ( !folder.IsValid() || // cached data not valid
 					 // or it is cached, but the refresh needs to be done as it is below minimal refresh date
@@ -220,7 +218,7 @@ namespace CFS
 
 			try
 			{
-				CachedDirectory folder = m_remoteDataProvider.GetDirectory( path );
+				CachedDirectory folder = m_cache.GetDirectory( path );
 
 				//wait in callback so it will avoid infinite recursive loops in case of anything being wrong
 				System.Threading.ThreadPool.RegisterWaitForSingleObject( refreshResult.Refreshed, ( e, v ) =>
@@ -260,7 +258,7 @@ namespace CFS
 			RefreshEntry [] resultArray = new RefreshEntry [ subdirectories.Count ];
 			for ( int i = 0; i < subdirectories.Count; i++ )
 			{
-				resultArray[ i ].Folder = (CachedDirectory)(object)subdirectories[ i ];
+				resultArray[ i ].Folder = (CachedDirectory)subdirectories[ i ];
 				resultArray[ i ].Request = new CFS.Refreshing.RefreshResult();
 				m_fileActionDispatcher.RefreshFolder(
 					resultArray[ i ].Folder,
@@ -292,27 +290,25 @@ namespace CFS
 			// Set by the last block's callback, so nothing uses it any more.
 			refreshingMonitor.Close();
 
-			uint refreshingExeptionsCounter = 0;
+			uint refreshingExceptionsCounter = 0;
 			IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.FolderRefreshedEventArgs refreshedFolderArgs = new IBardCoreStructure.FunctionalSubsystems.CachedFileSystem.FolderRefreshedEventArgs();
 			for ( int i = 0; i < resultArray.Length; i++ )
 			{
 				IRefreshRequestResult currentResult = resultArray[ i ].Request;
 				CachedDirectory currentAffectedFolder = resultArray[ i ].Folder;
 
-				Exception possibleException = currentResult.ExceptionRaised;
-
 				if ( currentResult.SomethingChanged )
 					refreshedFolderArgs.FoldersChanged.Add( currentAffectedFolder.GetInternalPath() );
 
-				if ( possibleException != null )
+				if ( currentResult.ExceptionRaised != null )
 				{
-					refreshingExeptionsCounter++;
+					refreshingExceptionsCounter++;
 				}
 			}
 
 			// The event is raised unless every refresh failed. It may carry an empty
 			// FoldersChanged list.
-			if ( refreshingExeptionsCounter < resultArray.Length )
+			if ( refreshingExceptionsCounter < resultArray.Length )
 				OnFolderRefreshed( refreshedFolderArgs );
 		}
 
@@ -345,7 +341,7 @@ namespace CFS
 	{
 		internal CachedDirectory GetFolder( InternalPath path )
 		{
-			return m_remoteDataProvider.GetDirectory( path );
+			return m_cache.GetDirectory( path );
 		}
 
 		/// <summary>
@@ -354,7 +350,7 @@ namespace CFS
 		/// </summary>
 		public IFileSystemElement GetElementByIdPath( InternalPath path, out ElementType foundElementType )
 		{
-			return m_remoteDataProvider.GetElementWithKind( path, out foundElementType );
+			return m_cache.GetElementWithKind( path, out foundElementType );
 		}
 
 		/// <summary>
@@ -365,7 +361,7 @@ namespace CFS
 			if ( path == null )
 				throw new System.ArgumentNullException( "path" );
 
-			m_remoteDataProvider.InvalidateSubtree( path );
+			m_cache.InvalidateSubtree( path );
 		}
 
 		/// <summary>
@@ -380,7 +376,7 @@ namespace CFS
 
 			// The path is resolved under the cache's sync root, so the tree cannot change during
 			// resolution.
-			object syncRoot = m_remoteDataProvider.GetSyncRoot();
+			object syncRoot = m_cache.GetSyncRoot();
 			bool lockTaken = false;
 			try
 			{
@@ -388,7 +384,7 @@ namespace CFS
 				// actually taken.
 				System.Threading.Monitor.Enter( syncRoot, ref lockTaken );
 
-				result = m_remoteDataProvider.ResolvePath( path );
+				result = m_cache.ResolvePath( path );
 			}
 			finally
 			{
@@ -410,9 +406,7 @@ namespace CFS
 			if ( idPath == null )
 				throw new System.ArgumentNullException( "idPath" );
 
-			IBardVisualRemotePath result = m_remoteDataProvider.GetVisualPath( idPath );
-
-			return result;
+			return m_cache.GetVisualPath( idPath );
 		}
 
 		/// <summary>
@@ -425,7 +419,7 @@ namespace CFS
 			m_backgroundThreadFinishEvent.Set();
 			m_backgroundTimerThread.Join();
 			m_fileActionDispatcher.Finish();
-			m_remoteDataProvider.RequestStop();
+			m_cache.RequestStop();
 		}
 
 		/// <summary>
@@ -433,7 +427,7 @@ namespace CFS
 		/// </summary>
 		public IFileSystemElement GetChildIfExists( InternalPath parentId, string name )
 		{
-			return m_remoteDataProvider.GetOrCreateChild( parentId, name );
+			return m_cache.GetOrCreateChild( parentId, name );
 		}
 	}
 
@@ -447,14 +441,14 @@ namespace CFS
 				// Every cached folder is requeued at the ChildretChecking priority.
 				// HandleRefreshResults then blocks this thread until the batch completes or
 				// termination is requested.
-				System.Collections.Generic.ICollection<CachedDirectory> recentlyModifiedFolders = m_remoteDataProvider.GetAllCachedFiles();
+				System.Collections.Generic.ICollection<CachedDirectory> cachedFolders = m_cache.GetAllCachedFolders();
 
-				if ( recentlyModifiedFolders.Count > 0 )
+				if ( cachedFolders.Count > 0 )
 				{
-					RefreshEntry [] resultArray = new RefreshEntry [ recentlyModifiedFolders.Count ];
+					RefreshEntry [] resultArray = new RefreshEntry [ cachedFolders.Count ];
 
 					int currIndex = 0;
-					foreach ( CachedDirectory internalFolder in recentlyModifiedFolders )
+					foreach ( CachedDirectory internalFolder in cachedFolders )
 					{
 						resultArray[ currIndex ].Request = new CFS.Refreshing.RefreshResult();
 						resultArray[ currIndex ].Folder = internalFolder;
