@@ -51,31 +51,29 @@ internal abstract class RemoteListSyncDirectory : RemoteDirectoryElement
         {
             RemoveSubdirectory(dir);
         }
+        List<IFile> toRemoveFiles = new List<IFile>();
+        foreach (IFile file in GetFileList())
         {
-            List<IFile> toRemoveFiles = new List<IFile>();
-            foreach (IFile file in GetFileList())
+            bool found = false;
+            foreach (IRemoteFileData fileData in files)
             {
-                bool found = false;
-                foreach (IRemoteFileData fileData in files)
+                if (file.DatabaseId == fileData.Id)
                 {
-                    if (file.DatabaseId == fileData.Id)
-                    {
-                        found = true;
+                    found = true;
                     break;
-                    }
-                }
-                if (!found)
-                {
-                    toRemoveFiles.Add(file);
-                    result = true;
                 }
             }
-            foreach (IFile file in toRemoveFiles)
+            if (!found)
             {
-                RemoveFile(file);
+                toRemoveFiles.Add(file);
+                result = true;
             }
-            return result;
         }
+        foreach (IFile file in toRemoveFiles)
+        {
+            RemoveFile(file);
+        }
+        return result;
     }
 
 

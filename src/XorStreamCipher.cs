@@ -6,27 +6,27 @@ internal static class XorStreamCipher
 {
     public static byte[] ApplyCipher(byte[] key, byte[] data)
     {
-        byte sh1 = key[1];
+        byte keyByte = key[1];
         int dataLen = data.Length;
         // The starting value depends on the data length, so the same key gives different output
         // for different lengths.
-        byte prev = (byte)((dataLen + 11) ^ sh1 + 7);
-        uint gen = ((((uint)key[0]) | (((uint)key[2]) << 8)) + (((uint)prev) << 3));
-        ushort cud = 0;
+        byte prev = (byte)((dataLen + 11) ^ keyByte + 7);
+        uint state = ((((uint)key[0]) | (((uint)key[2]) << 8)) + (((uint)prev) << 3));
+        ushort stream = 0;
         for (int i = 0; i < dataLen; i += 1)
         {
             if ((i & 1) == 0)
             {
                 // One generator step yields 16 bits, used as two bytes over consecutive positions.
-                gen = (gen * 214013) + 2531011;
-                cud = ((ushort)(gen >> 16));
+                state = (state * 214013) + 2531011;
+                stream = ((ushort)(state >> 16));
             }
-            byte pre = (byte)cud;
-            cud >>= 8;
-            byte mid = data[i];
-            data[i] = (byte)(mid ^ sh1 ^ (prev + 3) ^ pre);
+            byte streamByte = (byte)stream;
+            stream >>= 8;
+            byte input = data[i];
+            data[i] = (byte)(input ^ keyByte ^ (prev + 3) ^ streamByte);
             // Chains on the input byte, not the output byte.
-            prev = mid;
+            prev = input;
         }
         return data;
     }

@@ -21,7 +21,7 @@ namespace CFS.Facades
         FileSystemHandlesManagerNode rootNode;
         Object rootNodeLock;
 
-        int lazyCounter = 0;
+        int frameCounter = 0;
 
         bool valid;
 
@@ -79,7 +79,7 @@ namespace CFS.Facades
             if (cacheContentView.Parent != null && cacheContentView.Parent.Visible)
                 cacheContentView.Invoke(new Action(() => {
 
-                    messageBox.Text += "new frame: " + lazyCounter.ToString() + "\r\n";
+                    messageBox.Text += "new frame: " + frameCounter.ToString() + "\r\n";
                     // refreshing of the debug info
                     messageBox.Focus();
                     messageBox.SelectionStart = messageBox.Text.Length;
@@ -91,7 +91,7 @@ namespace CFS.Facades
                     cacheContentView.Nodes.Add(rootTreeNode.Nodes[0]);
                     cacheContentView.ExpandAll();
 
-                    lazyCounter++;
+                    frameCounter++;
 
                 }));
         }
@@ -122,7 +122,7 @@ namespace CFS.Facades
         {
             TreeNode newTreeNode = new TreeNode(currentInternalId.ToString());
 
-            if (currentInternalId == 0)
+            if (currentInternalId == RemoteRootDirectory.RootId)
                 newTreeNode.Text = "ROOT";
 
             treeNode.Nodes.Add(newTreeNode);
@@ -176,15 +176,15 @@ namespace CFS.Facades
         public void ReservationDebugInfo(InternalPath idPath, IFileSystemHandleReference refBase)
         {
             int[] amounts = GetReferenceAmountList(idPath);
-            string amoutsString = "[";
+            string amountsString = "[";
 
             for (int i = 0; i < amounts.Length; i++)
             {
-                amoutsString = amoutsString + amounts[i].ToString() + ";";
+                amountsString = amountsString + amounts[i].ToString() + ";";
             }
-            amoutsString += "]";
+            amountsString += "]";
 
-            DebugToText(idPath.ToString() + " - " + amoutsString + " handleReference added: " + refBase.InternalComponent.ToString() + " - " + refBase.WindowComponent.ToString());
+            DebugToText(idPath.ToString() + " - " + amountsString + " handleReference added: " + refBase.InternalComponent.ToString() + " - " + refBase.WindowComponent.ToString());
 
         }
 

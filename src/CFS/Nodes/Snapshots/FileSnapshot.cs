@@ -15,8 +15,7 @@ namespace CFS.Nodes.Snapshots
         readonly private bool _isDamaged;
 
         /// <summary>
-        /// A null element throws NullReferenceException here, because the base class's null check
-        /// runs only after the argument has already been dereferenced.
+        /// A null element is refused by the base class's check, which runs before this body.
         /// </summary>
         internal FileSnapshot(IFile element)
             : base(element)

@@ -37,7 +37,7 @@ namespace IBardCoreStructure.FunctionalSubsystems.CachedFileSystem
 		/// </summary>
 		public ulong Last
 		{
-			get { return IsRoot() ? 0uL : idPath[idPath.Count - 1]; }
+			get { return IsRoot() ? RemoteRootDirectory.RootId : idPath[idPath.Count - 1]; }
 		}
 
 		public bool IsRoot()
