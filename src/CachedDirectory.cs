@@ -305,7 +305,7 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 				//the element does not exist in the cache
 				if (directoryFoundInCache == null)
 				{
-					subDir = new DirectoryNode(GetDataProvider(), provider, this, serverFile, IsSharedWithMeElement, true, null);
+					subDir = new DirectoryNode(GetDataProvider(), cache, this, serverFile, IsSharedWithMeElement, true, null);
 					AddSubdirectory(subDir);
 					somethingChanged = true;
 				}
@@ -325,7 +325,7 @@ internal abstract class CachedDirectory : CachedElement, IDirectory
 				//new element
 				if (fileFoundInCache == null)
 				{
-					cachedFile = new CachedFile(provider, this, serverFile);
+					cachedFile = new CachedFile(cache, this, serverFile);
 					AddFile(cachedFile);
 					somethingChanged = true;
 				}

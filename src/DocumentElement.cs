@@ -21,7 +21,7 @@ internal sealed class DocumentElement : RemoteListSyncDirectory
 
     protected override ICollection<IRemoteFileData> FetchRemoteItems()
     {
-        return provider.GetCoreManager().GetSharedWithMe();
+        return cache.GetCoreManager().GetSharedWithMe();
     }
 
 
@@ -29,12 +29,12 @@ internal sealed class DocumentElement : RemoteListSyncDirectory
     {
         // Looks the item up by name only, passing null for the first argument; a missing item
         // surfaces as not-found rather than null.
-        IRemoteFileData file = provider.GetCoreManager().GetSharedWithMeFileData(null, name);
+        IRemoteFileData file = cache.GetCoreManager().GetSharedWithMeFileData(null, name);
         if (file == null)
             throw new FileSystemElementNotFoundException("Cannot find " + name);
         // Each child is a DirectoryNode added as a subdirectory, even though the base sync also
         // removes files.
-        DirectoryNode res = new DirectoryNode(GetDataProvider(), provider, this, file, true, true, null);
+        DirectoryNode res = new DirectoryNode(GetDataProvider(), cache, this, file, true, true, null);
         AddSubdirectory(res);
         return res;
     }

@@ -20,19 +20,19 @@ internal sealed class SharedByMeFolder : RemoteListSyncDirectory
 
     protected override ICollection<IRemoteFileData> FetchRemoteItems()
     {
-        return provider.GetCoreManager().GetSharedByMe();
+        return cache.GetCoreManager().GetSharedByMe();
     }
 
 
     public override CachedElement CreateChildNode(string name)
     {
         // Name lookup with null first argument; an unknown name throws instead of returning null.
-        IRemoteFileData file = provider.GetCoreManager().GetSharedByMeFileData(null, name);
+        IRemoteFileData file = cache.GetCoreManager().GetSharedByMeFileData(null, name);
         if (file == null)
             throw new FileSystemElementNotFoundException("Cannot find " + name);
         // The new child joins the local subdirectories right away; the next refresh removes it if
         // the server list lacks it.
-        DirectoryNode res = new DirectoryNode(GetDataProvider(), provider, this, file, true, true, null);
+        DirectoryNode res = new DirectoryNode(GetDataProvider(), cache, this, file, true, true, null);
         AddSubdirectory(res);
         return res;
     }

@@ -21,7 +21,7 @@ namespace CFS
 
 		private readonly InternalPath internalPath;
 		
-		protected readonly FileSystemCache provider;
+		protected readonly FileSystemCache cache;
 
 		private string internalName;
 
@@ -68,12 +68,12 @@ namespace CFS
 		/// A node with no parent gets an empty root path; every other path is the parent's path
 		/// plus this node's internal id, fixed for the node's lifetime.
 		/// </summary>
-		protected CachedElement(FileSystemCache provider, ulong internalId, CachedDirectory parent, IRemoteFileData remoteData)
+		protected CachedElement(FileSystemCache cache, ulong internalId, CachedDirectory parent, IRemoteFileData remoteData)
 		{
 			this.internalId = internalId;
 			this.parent = parent;
 			this.remoteData = remoteData;
-			this.provider = provider;
+			this.cache = cache;
 			if (parent == null)
 			{
 				this.internalPath = new InternalPath();
@@ -85,8 +85,8 @@ namespace CFS
 		/// <summary>
 		/// A node whose internal id is the next one that the cache hands out.
 		/// </summary>
-		protected CachedElement(FileSystemCache provider, CachedDirectory parent, IRemoteFileData remoteData)
-			: this(provider, provider.AllocateInternalId(), parent, remoteData)
+		protected CachedElement(FileSystemCache cache, CachedDirectory parent, IRemoteFileData remoteData)
+			: this(cache, cache.AllocateInternalId(), parent, remoteData)
 		{
 		}
 

@@ -201,13 +201,13 @@ namespace CFS
 				IRemoteFileData remoteFileData = this.GetDataProvider().GetChild(DatabaseId.Value, name, true);
 				if (remoteFileData.IsFolder)
 				{
-					DirectoryNode directoryNode = new DirectoryNode(this.GetDataProvider(), this.provider, this, remoteFileData, this.isSharedWithMe, true, null);
+					DirectoryNode directoryNode = new DirectoryNode(this.GetDataProvider(), this.cache, this, remoteFileData, this.isSharedWithMe, true, null);
 					this.AddSubdirectory(directoryNode);
 					result = directoryNode;
 				}
 				else
 				{
-					CachedFile cachedFile = new CachedFile(this.provider, this, remoteFileData);
+					CachedFile cachedFile = new CachedFile(this.cache, this, remoteFileData);
 					this.AddFile(cachedFile);
 					result = cachedFile;
 				}
